@@ -115,9 +115,10 @@ namespace LogicSim
             }
             set
             {
-                // Only the input pin is resized. Output widths are recomputed only when Outputs is
-                // next assigned.
+                // Resize gives every pin the new width; rebuilding the outputs as the Outputs
+                // setter does gives them back the widths of what they map.
                 Pins["I"].Resize(value);
+                Outputs = Outputs;
             }
         }
 
@@ -156,7 +157,13 @@ namespace LogicSim
 
         public override Region HitTestRegion
         {
-            get { return new Region(); }
+            get
+            {
+                // Lines are regionless: the splitter is hit only at its handles.
+                Region r = new Region();
+                r.MakeEmpty();
+                return r;
+            }
         }
 
         public override void CalculateBounds()
@@ -175,6 +182,18 @@ namespace LogicSim
 
         public override void Evaluate()
         {
+            TriStateList input = Pins["I"].Values;
+            for (int i = 0; i < Outputs; i++)
+            {
+                // Bit n is the input's n-th value, counted from 1 as its value string reads. A
+                // bit the input does not have reads as Warning.
+                TriStateList output = new TriStateList();
+                foreach (int bit in Mapping[i])
+                {
+                    output.Add(bit >= 1 && bit <= input.Count ? input[bit - 1] : TriState.Warning);
+                }
+                Pins[i].Values = output;
+            }
         }
 
         public override Direction GetPinDataDirection(Pin p)
@@ -758,9 +777,9 @@ namespace LogicSim
             public override void SetValue(object component, object value)
             {
                 var c = (BusSplitter)component;
-                // Only the mapping entry is replaced. Pin widths follow the Mapping counts only
-                // when Outputs is next assigned.
+                // The outputs are rebuilt so their widths follow the Mapping counts.
                 c.Mapping[_index] = (List<int>)value;
+                c.Outputs = c.Outputs;
             }
 
             public override bool ShouldSerializeValue(object component)

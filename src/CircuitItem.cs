@@ -372,6 +372,7 @@ namespace LogicSim
             set
             {
                 _Orientation = value;
+                Reorient(value);
                 // Bounds are recomputed on every set, even when the value is unchanged.
                 CalculateBounds();               
             }

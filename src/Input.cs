@@ -156,6 +156,8 @@ namespace LogicSim {
 				// add the lines to the gpath
 				g.AddLines(pts);
 
+				// Closed, so that libgdiplus (Mono) fills the region as GDI+ does an open figure.
+				g.CloseFigure();
 				return new Region(g);
 
 
@@ -489,8 +491,14 @@ namespace LogicSim {
 				Input.StateConverter sc = new Input.StateConverter();
 
 				// Parsing goes through the converter with this input as context, so the current
-				// width and radix apply. A Z here throws for non-TriState types.
-				this.State = (TriStateList)sc.ConvertFrom(new InputContext(this), System.Globalization.CultureInfo.CurrentUICulture, tb.Text);
+				// width and radix apply. A Z here throws for non-TriState types, a digit outside the
+				// radix throws too: the text is refused, the old state stays and the box stays open.
+				try {
+					this.State = (TriStateList)sc.ConvertFrom(new InputContext(this), System.Globalization.CultureInfo.CurrentUICulture, tb.Text);
+				}
+				catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentException) {
+					return;
+				}
 
 				((SimulatorControl)tb.Parent).InInteractiveBox = false;
 

@@ -38,6 +38,8 @@ namespace LogicSim
                 gp.AddLine(l.Bottom1.X, l.Bottom1.Y, l.Bottom2.X, l.Bottom2.Y);
                 gp.AddLine(l.Side1.X, l.Side1.Y, l.Side2.X, l.Side2.Y);
                 
+                // Closed, so that libgdiplus (Mono) fills the region as GDI+ does an open figure.
+                gp.CloseFigure();
                 return new Region(gp);
             }
         }

@@ -66,6 +66,8 @@ namespace LogicSim
 
                 gp.AddLines(shape);
 
+                // Closed, so that libgdiplus (Mono) fills the region as GDI+ does an open figure.
+                gp.CloseFigure();
                 Region result = new Region(gp);
 
                 return result;

@@ -230,6 +230,10 @@ namespace LogicSim
             if (!pin.connectedTo.Contains(this))
                 pin.connectedTo.Add(this);
             _trc.Debug("Connecting {0} to {1}", this.QualifiedName, pin.QualifiedName);
+
+            // A wire on either side takes the width of the bus it now reaches
+            AdjustWireSize();
+            pin.AdjustWireSize();
         }
         public void DisconnectFrom(Pin pin)
         {

@@ -59,12 +59,13 @@ namespace LogicSim
             {
                 Buffer.BufferLayout l = GetBufferLayout();
                 GraphicsPath gp = new GraphicsPath();
-                // The hit triangle's tip comes from Top2 plus half the height, which can differ
-                // from l.Output1 used when drawing.
+                // The hit triangle is the drawn one, its tip at l.Output1 in every orientation.
                 gp.AddLines(new Point[]{l.Top1, 
-                                                        new Point(l.Top2.X, l.Top2.Y + (l.Area.Height/2)),
+                                                        l.Output1,
                                                         l.Bottom1,
                                                         l.Top1});
+                // Closed, so that libgdiplus (Mono) fills the region as GDI+ does an open figure.
+                gp.CloseFigure();
                 return new Region(gp);
             }
         }
