@@ -70,6 +70,8 @@ namespace LogicSim
         private void propertyGrid1_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
         {
             simulatorControl1.UpdateItem((CircuitItem)propertyGrid1.SelectedObject);
+            // Shows what the edit changed besides itself: pins, their values, rebuilt outputs.
+            propertyGrid1.Refresh();
         }
 
         private void simulatorControl1_SelectionChanged(object sender, EventArgs e)

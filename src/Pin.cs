@@ -266,6 +266,12 @@ namespace LogicSim
             foreach (Pin p in Parent.Pins)
             {
                 p._values = new TriStateList(newSize);
+
+                // Wires already connected take the new width too
+                foreach (Pin c in p.Connections)
+                {
+                    c.AdjustWireSize();
+                }
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace LogicSim
@@ -160,7 +161,10 @@ namespace LogicSim
                     foreach (Pin q in other.Pins)
                     {
                         if (q.Location == p.Location)
-                            p.ConnectTo(q);
+                        {
+                            if (!p.ConnectedTo(q))
+                                p.ConnectTo(q);
+                        }
                         else if (q.ConnectedTo(p))
                             q.DisconnectFrom(p);
                     }
@@ -246,15 +250,10 @@ namespace LogicSim
             else
                 _dragItem.DragItem(e.X, e.Y);
 
-            Point[] after = GetHandleLocations(_dragItem);
-            for (int i = 0; i < before.Length; i++)
+            if (!before.SequenceEqual(GetHandleLocations(_dragItem)))
             {
-                if (before[i] != after[i])
-                {
-                    _moved = true;
-                    UpdateItem(_dragItem);
-                    break;
-                }
+                _moved = true;
+                UpdateItem(_dragItem);
             }
         }
 
