@@ -110,7 +110,7 @@ public class SimulationTests
 
         splitter.BitWidth = 16;
         Assert.Equal(2, splitter.Pins["O0"].Values.Count);
-        Assert.Equal(1, splitter.Pins["O1"].Values.Count);
+        Assert.Single(splitter.Pins["O1"].Values);
     }
 
     [Fact]

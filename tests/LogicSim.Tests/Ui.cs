@@ -4,6 +4,10 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using LogicSim;
+using Xunit;
+
+// Windows Forms under Mono keeps one X connection: the tests drive it one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Drives a canvas as the mouse does, and places items as the toolbox does.
