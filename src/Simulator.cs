@@ -47,7 +47,7 @@ namespace LogicSim
             Queue<CircuitItem> queue = new Queue<CircuitItem>(items);
             HashSet<CircuitItem> queued = new HashSet<CircuitItem>(items);
 
-            // Nets nothing drives any more read Z.
+            // Each net first reads what its drivers give it now; one that nothing drives reads Z.
             foreach (List<Pin> net in nets.Values.Distinct())
             {
                 Propagate(net, queue, queued);
