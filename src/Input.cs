@@ -442,7 +442,6 @@ namespace LogicSim {
 		}
 
 		public override void SetDefaultHandleLocations() {
-			Orientation = ItemOrientation.Right;
 			Handles[0].Location = new Point(Settings.GridSpacing, 0);
 			Handles[1].Location = new Point(0, 0);
 		}

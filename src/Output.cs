@@ -274,7 +274,6 @@ namespace LogicSim
 
         public override void SetDefaultHandleLocations()
         {
-            Orientation = ItemOrientation.Left;
             Handles[0].Location = new Point(-Settings.GridSpacing, 0);
             Handles[1].Location = new Point(0, 0);
         }

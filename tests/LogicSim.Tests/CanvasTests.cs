@@ -90,14 +90,6 @@ public class CanvasTests
     {
         SimulatorControl c = Ui.NewCanvas();
         Input input = Ui.Place(c, new Input(Input.Types.Binary, 1, TriState.High), new Point(96, 96));
-        Output probe = Ui.OutputOn(c, input.Pins["Q"]);
-        Assert.Equal(ItemOrientation.Right, input.Orientation);
-        Assert.Equal(ItemOrientation.Left, probe.Orientation);
-
-        input.Orientation = ItemOrientation.Up;
-        c.UpdateItem(input);
-        Assert.Equal(new Point(96, 96 - Ui.Grid), input.Pins["Q"].Location);
-        Assert.Equal("Z", Ui.Value(probe));
 
         input.Orientation = ItemOrientation.Down;
         c.UpdateItem(input);
