@@ -49,6 +49,7 @@ namespace LogicSim
             simulatorControl1.Dock = DockStyle.Fill;
             simulatorControl1.SelectionChanged += new EventHandler(simulatorControl1_SelectionChanged);
             simulatorControl1.MouseUp += delegate { propertyGrid1.Refresh(); };
+            simulatorControl1.ControlRemoved += delegate { propertyGrid1.Refresh(); };
 
             propertyGrid1.Name = "propertyGrid1";
             propertyGrid1.Dock = DockStyle.Right;
