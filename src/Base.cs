@@ -69,8 +69,9 @@ namespace LogicSim {
 		}
 		public override string ToString() {
 			// Goes through the map rather than _StateCharacter, so default(TriState), whose _value
-			// is 0, still prints "Z".
-			return _valueMap[this];
+			// is 0, still prints "Z". A number the map does not hold prints its own "?".
+			string character;
+			return _valueMap.TryGetValue(this, out character) ? character : _StateCharacter;
 		}
 		/// <summary>
 		/// Builds the value-to-character map from every public static TriState property, so a new
@@ -277,7 +278,7 @@ namespace LogicSim {
 				// Letters are moved to just after '9', so 'A' - '0' is 10. Upper-casing first
 				// makes lowercase digits work too.
 				char chr = (str[i] > '9' ? (char)(str[i] - 'A' + '9' + 1) : str[i]);
-				if (!(chr - '0' < radix))
+				if (chr < '0' || !(chr - '0' < radix))
 					throw new ArgumentException("Character must fit within radix of string");
 				// Example: "1F" in radix 16 gives 1*16 + 15 = 31. An empty string gives 0.
 				acc += (ulong)Math.Pow(radix, str.Length - i - 1) * (ulong)(chr - '0');

@@ -160,6 +160,7 @@ namespace LogicSim
             set
             {
                 _LabelFont = value;
+                OnLabelFontChanged();
             }
         }
 
@@ -455,6 +456,7 @@ namespace LogicSim
                 GetTextLocation(LabelLocation, ref sf, ref loc);
                 // Left, Right and Down rotate the label; other orientations draw it unrotated.
                 DrawTextRotated(g, Label, Settings.LabelColorBrush, LabelFont, loc, sf, LabelOrientation);
+                sf.Dispose();
             }
         }
 
@@ -670,6 +672,7 @@ namespace LogicSim
                     result = HitTestResult.Bounds;
                 }
             }
+            region.Dispose();
 
             // Handles are tested after the body and return at once, so a handle outranks Bounds.
             // The hit box here is 16x16 (±8), larger than the ±6 box GetHandleAtCursor uses.
@@ -842,7 +845,7 @@ namespace LogicSim
                 char c = (str[i] > '9') ? (char)(str[i] - 'A' + '9' + 1) : str[i];
 
                 // Check if digit is in desired base
-                if (c - '0' >= radix) throw new ArgumentException("Character must fit within radix of string");
+                if (c < '0' || c - '0' >= radix) throw new ArgumentException("Character must fit within radix of string");
 
                 // Add value of digit to result
                 r += (ulong)Math.Pow(radix, str.Length - i - 1) * (ulong)(c - '0');
@@ -1022,6 +1025,8 @@ namespace LogicSim
             m.VectorTransformPoints(p);
 
             g.DrawString(text, font, brush, p[0], sf);
+            sf.Dispose();
+            m.Dispose();
 
             // Restoring the saved state undoes the rotation for later drawing on g.
             g.Restore(gs);

@@ -147,6 +147,7 @@ namespace LogicSim
             get { return _values; }
             set
             {
+                WarningText = null;
                 // If the input pin count doesn't match the new value, we can't apply it - warn the user instead
                 if (value.Count > _values.Count)
                 {
@@ -342,13 +343,13 @@ namespace LogicSim
                 foreach (Pin p in Connections)
                 {
                     // The first non-wire connection decides the width. A wire connection is
-                    // followed through the first of its pins not already on the path.
+                    // followed out through the first of its other pins not already on the path.
                     if (p.Parent.GetType() != typeof(Wire))
                         return p.Values.Count; // Found connection point
 
                     foreach (Pin wirePin in p.Parent.Pins)
                     {
-                        if (!PinStack.Contains(wirePin)) // No loops!
+                        if (wirePin != p && !PinStack.Contains(wirePin)) // No loops!
                         {
                             return wirePin.FindConnectedLength();
                         }

@@ -59,6 +59,25 @@ public class CanvasTests
         c.UpdateItem(narrow);
         Assert.Equal(8, wire.Pins["A"].Values.Count);
         Assert.Equal(narrow.State.ToString(), Ui.Value(narrowProbe));
+
+        // A 4-bit input moved to the far end of its wire, and a loose 8-bit wire dragged onto
+        // the near end: both wires are 4 bits.
+        Input four = Ui.Place(c, new Input(Input.Types.Binary, 4, 0x5), new Point(96, 448));
+        Point near = four.Pins["Q"].Location;
+        Ui.Click(c, new Point(700, 560));
+        Ui.Drag(c, near, Ui.Offset(near, 6 * Ui.Grid, 0));
+        Wire fourWire = (Wire)c.SelectedItem;
+        Point body = Ui.Offset(four.Handles[1].Location, -14, 0);
+        Ui.Drag(c, body, Ui.Offset(body, 6 * Ui.Grid, 0));
+        Output eight = Ui.Place(c, new Output(8), new Point(320, 544));
+        Ui.Click(c, new Point(700, 560));
+        Ui.Drag(c, eight.Pins["D"].Location, Ui.Offset(eight.Pins["D"].Location, 0, -3 * Ui.Grid));
+        Wire loose = (Wire)c.SelectedItem;
+        Ui.Drag(c, Ui.Offset(eight.Handles[1].Location, 14, 0), new Point(600, 560));
+        Ui.Click(c, Ui.Offset(loose.Handles[0].Location, 0, -Ui.Grid));
+        Ui.Drag(c, loose.Handles[1].Location, near);
+        Assert.Equal("LHLH", loose.Pins["A"].Values.ToString());
+        Assert.Equal(4, fourWire.Pins["B"].Values.Count);
     }
 
     [Fact]

@@ -71,6 +71,11 @@ public class InputTests
 
             Assert.False(c.InInteractiveBox);
             Assert.Equal("HLHLLHLH", Ui.Value(probe));
+
+            // Text that is no number is refused, and the box stays open.
+            TypeInto(form, input, "1.5");
+            Assert.True(c.InInteractiveBox);
+            Assert.Equal("HLHLLHLH", Ui.Value(probe));
         }
     }
 
