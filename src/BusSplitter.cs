@@ -79,9 +79,9 @@ namespace LogicSim
                     else
                     {
                         Mapping[i] = new List<int>();
-                        // A new output takes the next unassigned bit, counted from 1. With 8 bits
-                        // and 3 already used, the new entry is [4].
-                        Mapping[i].AddRange(Enumerable.Range(bits - bitsLeft + 1, 1));
+                        // A new output takes the next unassigned bit, counted from 1, while bits
+                        // remain. With 8 bits and 3 already used, the new entry is [4].
+                        Mapping[i].AddRange(Enumerable.Range(bits - bitsLeft + 1, defCount));
                     }
                     // Widths are clamped to the bits left, so the output widths never add up to
                     // more than BitWidth. With 8 bits and two kept mappings of 5 entries each, the

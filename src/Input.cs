@@ -471,12 +471,14 @@ namespace LogicSim {
 			tb.Hide();
 
 			((SimulatorControl)tb.Parent).InInteractiveBox = false;
+			tb.Parent.Controls.Remove(tb);
 		}
 
 		void tmp_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e) {
 			if (e.KeyCode == Keys.Delete) {
 				TextBox tb = sender as TextBox;
-				tb.Text.Remove(tb.SelectionStart);
+				if (tb.SelectionStart < tb.Text.Length)
+					tb.Text.Remove(tb.SelectionStart);
 			}
 
 			// Escape throws the text away and leaves State unchanged.

@@ -45,6 +45,7 @@ namespace LogicSim
                 DrawPin(g, inputPen, itemPen, collisionPoint, points.B, InvertedInputs[i]);
                 i++;
             }
+            edgePath.Dispose();
 
             inputPen = GetStatePen(Pins["Y"].Values);
             // The trailing true draws the inversion bubble on the output pin.

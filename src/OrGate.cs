@@ -93,9 +93,10 @@ namespace LogicSim
                 // InvertedInputs must hold at least Inputs entries.
                 inputPen = GetStatePen(Pins[((char)('A' + i)).ToString()].Values);
                 Point collisionPoint = CalculateIntersectionPoint(edgePath, points.A);
-                DrawPin(g, inputPen, inputPen, collisionPoint, points.B, InvertedInputs[i]);
+                DrawPin(g, inputPen, itemPen, collisionPoint, points.B, InvertedInputs[i]);
                 i++;
             }
+            edgePath.Dispose();
 
             Region r = new Region();
 
@@ -104,6 +105,7 @@ namespace LogicSim
             r.MakeInfinite();
 
             g.SetClip(r, System.Drawing.Drawing2D.CombineMode.Replace);
+            r.Dispose();
 
             inputPen = GetStatePen(Pins["Y"].Values);
             DrawPin(g, inputPen, itemPen, l.Output1, l.Output2);

@@ -93,6 +93,12 @@ public class InputTests
 
             Assert.Equal("LLLLHHHH", input.State.ToString());
             Assert.True(c.InInteractiveBox);
+
+            // Delete at the end of the text leaves it as it is.
+            TextBox box = c.Controls.OfType<TextBox>().Last();
+            box.SelectionStart = box.Text.Length;
+            Ui.Raise(box, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Delete));
+            Assert.Equal("1Z", box.Text);
         }
     }
 }
