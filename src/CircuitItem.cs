@@ -1158,12 +1158,12 @@ namespace LogicSim
         #endregion Abstract Methods
 
         /// <summary>
-        /// Handles the Angle of a line through points <paramref name="p1"/> and <paramref name="p2"/>
+        /// Gets the angle of a line through points <paramref name="p1"/> and <paramref name="p2"/>
         /// </summary>
         /// <param name="p1">One point on the line</param>
         /// <param name="p2">Another point on the line</param>
         /// <returns>Angle of slope given points</returns>
-        protected double th(Point p1, Point p2)
+        protected double GetAngle(Point p1, Point p2)
         {
             int m = p2.X - p1.X;    // Δx
             int n = p2.Y - p1.Y;    // Δy

@@ -26,7 +26,7 @@ namespace LogicSim
             {
                 GraphicsPath gp = new GraphicsPath();
 
-                double directionRadians = th(Handles[0].Location, Handles[1].Location);
+                double directionRadians = GetAngle(Handles[0].Location, Handles[1].Location);
 
                 // The offsets are perpendicular to the handle-to-handle direction, giving a strip
                 // 8 pixels wide around the wire for hit testing.

@@ -10,7 +10,7 @@ namespace LogicSim
     {
         /// <summary>
         /// Angle in radians of the line from <paramref name="p1"/> to <paramref name="p2"/>, as
-        /// CircuitItem.th gives it.
+        /// CircuitItem.GetAngle gives it.
         /// </summary>
         public static double angleFrom(this Point p1, Point p2)
         {

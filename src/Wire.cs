@@ -29,7 +29,7 @@ namespace LogicSim
             {
                 GraphicsPath gp = new GraphicsPath();
 
-                double angle = th(Handles[0].Location, Handles[1].Location);
+                double angle = GetAngle(Handles[0].Location, Handles[1].Location);
                 int offsetX = (int)(Math.Sin(angle) * 4);
                 int offsetY = -(int)(Math.Cos(angle) * 4);
 
