@@ -526,7 +526,7 @@ namespace LogicSim
                         loc = new Point(Bounds.Right, Bounds.Bottom);
                         break;
                     case Int32.MaxValue:
-                        GetAutomaticTexLocation(ref sf, ref loc);
+                        GetAutomaticTextLocation(ref sf, ref loc);
                         break;
                 }
             }
@@ -539,7 +539,7 @@ namespace LogicSim
             }
         }
 
-        protected virtual void GetAutomaticTexLocation(ref StringFormat format, ref Point location)
+        protected virtual void GetAutomaticTextLocation(ref StringFormat format, ref Point location)
         {
 
 
@@ -582,13 +582,13 @@ namespace LogicSim
                         x2 = point1.X + gs;
                         // p3 is the far edge of the bubble, so the line starts there and does not
                         // cross the circle.
-                        p3 = new PointF(point1.X + gs, (float)point1.Y);
+                        p3 = new PointF(point1.X + gs, point1.Y);
                     }
                     else                                //Left
                     {
                         x1 = point1.X - gs;
                         x2 = point1. X;
-                        p3 = new PointF(point1.X - gs, (float)point1.Y);
+                        p3 = new PointF(point1.X - gs, point1.Y);
                     }
                     y1 = point1.Y - gs / 2f;
                     y2 = point1.Y + gs / 2f;
@@ -1316,7 +1316,7 @@ namespace LogicSim
             /// Keys are the names shown in the property grid; values are the sentinel points
             /// GetTextLocation understands.
             /// </summary>
-            private Dictionary<string, Point> MapValuesToStrings = new Dictionary<string, Point>
+            private Dictionary<string, Point> SpecialValues = new Dictionary<string, Point>
             {
             {SpecialTopLeft, new Point(Int32.MaxValue, 0)},
             {SpecialTopCenter, new Point(Int32.MaxValue, 1)},
@@ -1371,8 +1371,8 @@ namespace LogicSim
             {
                 if (value is string)
                 {
-                    if (MapValuesToStrings.ContainsKey(value as string))
-                        return MapValuesToStrings[value as string];
+                    if (SpecialValues.ContainsKey(value as string))
+                        return SpecialValues[value as string];
                 }
                 // Any other string is parsed by PointConverter as an ordinary "x, y" point.
                 return base.ConvertFrom(context, culture, value);
@@ -1510,10 +1510,10 @@ namespace LogicSim
                 private Pin _pin;
 
 
-                public PinDescriptor(Pin pinNum, string name)
-                    : base(name, new Attribute[] { new CategoryAttribute("Debugging"), new DescriptionAttribute("Values held by Pin " + pinNum.Name) })
+                public PinDescriptor(Pin pin, string name)
+                    : base(name, new Attribute[] { new CategoryAttribute("Debugging"), new DescriptionAttribute("Values held by Pin " + pin.Name) })
                 {
-                    _pin = pinNum;
+                    _pin = pin;
                 }
 
                 #region Overridden PropertyDescriptor Methods
@@ -1548,20 +1548,17 @@ namespace LogicSim
 
                 public override object GetValue(object component)
                 {
-                    CircuitItem item = (CircuitItem)component;
                     return _pin.ValueAsString;
                 }
 
                 public override void ResetValue(object component)
                 {
-                    CircuitItem item = (CircuitItem)component;
                     // Clears every bit to zero and keeps the pin's current width.
                     _pin.Values = TriStateList.GetStateArray(_pin.Values.Count, 0);
                 }
 
                 public override void SetValue(object component, object value)
                 {
-                    CircuitItem item = (CircuitItem)component;
                     // The value must be a boxed long, or the unboxing cast throws
                     // InvalidCastException.
                     _pin.Values = TriStateList.GetStateArray(_pin.Values.Count, (long)value);
