@@ -115,7 +115,7 @@ namespace LogicSim {
 		public override Region HitTestRegion {
 			get {
 				// create the arrow
-				GraphicsPath g = new GraphicsPath();
+				GraphicsPath gp = new GraphicsPath();
 				double angle = Handles[0].Location.angleFrom(Handles[1].Location);
 
 				// first create the rectangle for the end point of the arrow
@@ -124,10 +124,10 @@ namespace LogicSim {
 				// angles to the line. The shaft hit area is therefore a strip about 8 pixels wide.
 				int yOff = -(int)(Math.Cos(angle) * 4);
 
-				g.AddLine(Handles[0].X + xOff, Handles[0].Y + yOff, Handles[1].X + xOff, Handles[1].Y + yOff);
-				g.AddLine(Handles[1].X + xOff, Handles[1].Y + yOff, Handles[1].X - xOff, Handles[1].Y - yOff);
-				g.AddLine(Handles[1].X - xOff, Handles[1].Y - yOff, Handles[0].X - xOff, Handles[0].Y - yOff);
-				g.AddLine(Handles[0].X - xOff, Handles[0].Y - yOff, Handles[0].X + xOff, Handles[0].Y + yOff);
+				gp.AddLine(Handles[0].X + xOff, Handles[0].Y + yOff, Handles[1].X + xOff, Handles[1].Y + yOff);
+				gp.AddLine(Handles[1].X + xOff, Handles[1].Y + yOff, Handles[1].X - xOff, Handles[1].Y - yOff);
+				gp.AddLine(Handles[1].X - xOff, Handles[1].Y - yOff, Handles[0].X - xOff, Handles[0].Y - yOff);
+				gp.AddLine(Handles[0].X - xOff, Handles[0].Y - yOff, Handles[0].X + xOff, Handles[0].Y + yOff);
 
 				int dirX = Handles[1].X - Handles[0].X;
 				int dirY = Handles[1].Y - Handles[0].Y;
@@ -154,11 +154,11 @@ namespace LogicSim {
 				Point[] pts = CalcInputShape(dirX, dirY, ref strRect, Handles[1].X, Handles[1].Y);
 
 				// add the lines to the gpath
-				g.AddLines(pts);
+				gp.AddLines(pts);
 
 				// Closed, so that libgdiplus (Mono) fills the region as GDI+ does an open figure.
-				g.CloseFigure();
-				return new Region(g);
+				gp.CloseFigure();
+				return new Region(gp);
 
 
 			}
@@ -185,9 +185,9 @@ namespace LogicSim {
 
 					TextBox tb = new TextBox();
 					// find the simulator control
-					SimulatorControl item = (SimulatorControl)Form.ActiveForm.Controls.Find("simulatorControl1", true)[0];
+					SimulatorControl simulator = (SimulatorControl)Form.ActiveForm.Controls.Find("simulatorControl1", true)[0];
 					// Cleared again when the box loses focus or Return is pressed.
-					item.InInteractiveBox = true;
+					simulator.InInteractiveBox = true;
 
 					tb.Text = State.ToString(Radix);
 					tb.BackColor = Color.Black;
@@ -205,13 +205,13 @@ namespace LogicSim {
 					tb.Width += 1;
 					tb.Size = strRect.Size;
 
-					tb.LostFocus += new EventHandler(tmp_LostFocus);
-					tb.PreviewKeyDown += new PreviewKeyDownEventHandler(tmp_PreviewKeyDown);
-					tb.KeyUp += new KeyEventHandler(tmp_KeyUp);
+					tb.LostFocus += new EventHandler(tb_LostFocus);
+					tb.PreviewKeyDown += new PreviewKeyDownEventHandler(tb_PreviewKeyDown);
+					tb.KeyUp += new KeyEventHandler(tb_KeyUp);
 					// Lets Return reach the key handlers, which commit the text.
 					tb.AcceptsReturn = true;
 
-					item.Controls.Add(tb);
+					simulator.Controls.Add(tb);
 
 					tb.BorderStyle = BorderStyle.None;
 					tb.Show();
@@ -242,12 +242,12 @@ namespace LogicSim {
 		#region Methods
 
 		public override void CalculateBounds() {
-			GraphicsPath g = new GraphicsPath();
+			GraphicsPath gp = new GraphicsPath();
 			// Bounds cover the whole hit region, meaning both the shaft strip and the label
 			// outline.
-			g.AddRectangles(this.HitTestRegion.GetRegionScans(new Matrix()));
+			gp.AddRectangles(this.HitTestRegion.GetRegionScans(new Matrix()));
 
-			Bounds = Rectangle.Truncate(g.GetBounds());
+			Bounds = Rectangle.Truncate(gp.GetBounds());
 		}
 
 		public override object Clone() {
@@ -325,23 +325,23 @@ namespace LogicSim {
 		/// <summary>
 		/// Shift the text rectangle off the arrow end and calculate the outline around it
 		/// </summary>
-		/// <param name="w"></param>
-		/// <param name="h"></param>
+		/// <param name="dirX"></param>
+		/// <param name="dirY"></param>
 		/// <param name="strRect"></param>
 		/// <param name="endx"></param>
 		/// <param name="endy"></param>
 		/// <returns></returns>
-		private static Point[] CalcInputShape(int w, int h, ref Rectangle strRect, int endx, int endy) {
+		private static Point[] CalcInputShape(int dirX, int dirY, ref Rectangle strRect, int endx, int endy) {
 			Point[] pts = new Point[0];
 			int endsize;
-			if (w != 0) {
+			if (dirX != 0) {
 				//they are horizontal to one another
 				// so make this rectangle start at x = 0
-				strRect.X = strRect.X - (w < 0 ? Settings.GridSpacing / 2 : -(Settings.GridSpacing / 2));
+				strRect.X = strRect.X - (dirX < 0 ? Settings.GridSpacing / 2 : -(Settings.GridSpacing / 2));
 
 				// now make the input "triangle" hang off the edge
 
-				if (w > 0) {
+				if (dirX > 0) {
 					// Pads the box out to the next grid line. With a spacing of 10 and Right at
 					// 47, endsize is 3 and the box ends at 50. When Right is already on a grid
 					// line, a whole cell is added.
@@ -374,9 +374,9 @@ namespace LogicSim {
 			}
 			else {
 				//they are vertical
-				strRect.Y = strRect.Y - (h < 0 ? Settings.GridSpacing / 2 : -(Settings.GridSpacing / 2));
+				strRect.Y = strRect.Y - (dirY < 0 ? Settings.GridSpacing / 2 : -(Settings.GridSpacing / 2));
 
-				if (h > 0) {
+				if (dirY > 0) {
 					endsize = Settings.GridSpacing - (strRect.Bottom % Settings.GridSpacing);
 
 					pts = new Point[] {
@@ -456,7 +456,7 @@ namespace LogicSim {
 
 		#region event handlers
 
-		void tmp_KeyUp(object sender, KeyEventArgs e) {
+		void tb_KeyUp(object sender, KeyEventArgs e) {
 			if (e.KeyCode == Keys.Escape) {
 				e.SuppressKeyPress = true;
 			}
@@ -465,7 +465,7 @@ namespace LogicSim {
 			}
 		}
 
-		void tmp_LostFocus(object sender, EventArgs e) {
+		void tb_LostFocus(object sender, EventArgs e) {
 			Control tb = sender as Control;
 
 			tb.Hide();
@@ -474,7 +474,7 @@ namespace LogicSim {
 			tb.Parent.Controls.Remove(tb);
 		}
 
-		void tmp_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e) {
+		void tb_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e) {
 			if (e.KeyCode == Keys.Delete) {
 				TextBox tb = sender as TextBox;
 				if (tb.SelectionStart < tb.Text.Length)
@@ -614,16 +614,16 @@ namespace LogicSim {
 
 			public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value) {
 				if (value is string) {
-					Input val = (context.Instance as Input);
+					Input input = (context.Instance as Input);
 
 					// When several items are selected together, Instance is an array and the first
 					// item's width and radix decide the parse.
 					if (context.Instance is Array) {
-						val = (Input)((CircuitItem[])context.Instance)[0];
+						input = (Input)((CircuitItem[])context.Instance)[0];
 					}
 
-					if (val != null) {
-						return ConvertValue(value, val);
+					if (input != null) {
+						return ConvertValue(value, input);
 					}
 				}
 
@@ -633,9 +633,9 @@ namespace LogicSim {
 			public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType) {
 				if (destinationType == typeof(string)) {
 					if (context.Instance is Input) {
-						Input val = (context.Instance as Input);
-						if (val != null) {
-							return val.State.ToString(val.Radix, false);
+						Input input = (context.Instance as Input);
+						if (input != null) {
+							return input.State.ToString(input.Radix, false);
 						}
 					}
 					else if (context.Instance is Array) {
@@ -644,12 +644,12 @@ namespace LogicSim {
 						string retValue = string.Empty;
 
 						foreach (CircuitItem citem in (CircuitItem[])context.Instance) {
-							Input val = (Input)citem;
+							Input input = (Input)citem;
 
 							if (retValue == string.Empty)
-								retValue = val.State.ToString(val.Radix, false);
+								retValue = input.State.ToString(input.Radix, false);
 							else {
-								string str = val.State.ToString(val.Radix, false);
+								string str = input.State.ToString(input.Radix, false);
 								if (str != retValue)
 									return string.Empty;
 							}
@@ -728,10 +728,10 @@ namespace LogicSim {
 				}
 			}
 
-			private TriStateList ConvertValue(object value, Input itm) {
+			private TriStateList ConvertValue(object value, Input input) {
 				// One-bit text is case-insensitive. Z, 1 or H, and 0 or L are accepted, and
 				// anything else becomes Warning.
-				if (itm.BitWidth == 1) {
+				if (input.BitWidth == 1) {
 					string t = ((string)value).ToUpper();
 					if (t == "Z") return TriStateList.GetStateArray(1, TriState.Z);
 					if (t == "1" || t == "H") return TriStateList.GetStateArray(1, TriState.High);
@@ -739,13 +739,13 @@ namespace LogicSim {
 					else return TriStateList.GetStateArray(1, TriState.Warning);
 				}
 				else {
-					if (itm.Radix == 2) {
-						return TriStateList.ParseTristateString(value as string, itm.BitWidth);
+					if (input.Radix == 2) {
+						return TriStateList.ParseTristateString(value as string, input.BitWidth);
 					}
 					else {
 						// Any radix other than 2 is read as a plain number, so only binary text
 						// can carry per-bit Z values.
-						return TriStateList.GetStateArray(itm.BitWidth, (long)CircuitItem.ParseInt(value as string, itm.Radix));
+						return TriStateList.GetStateArray(input.BitWidth, (long)CircuitItem.ParseInt(value as string, input.Radix));
 					}
 				}
 			}
