@@ -38,31 +38,31 @@ namespace LogicSim
                 gp.AddLine(Handles[1].X - rectOffsetX, Handles[1].Y - rectOffsetY, Handles[0].X - rectOffsetX, Handles[0].Y - rectOffsetY);
                 gp.AddLine(Handles[0].X - rectOffsetX, Handles[0].Y - rectOffsetY, Handles[0].X + rectOffsetX, Handles[0].Y + rectOffsetY);
 
-                int w = Handles[1].X - Handles[0].X;
-                int h = Handles[1].Y - Handles[0].Y;
+                int dirX = Handles[1].X - Handles[0].X;
+                int dirY = Handles[1].Y - Handles[0].Y;
 
                 StringFormat strFormat = new StringFormat();
 
                 // A nonzero horizontal span means a horizontal probe; otherwise the label is
-                // placed above or below according to the sign of h.
-                if (w != 0)
+                // placed above or below according to the sign of dirY.
+                if (dirX != 0)
                 {
-                    strFormat.Alignment = (w < 0 ? StringAlignment.Far : StringAlignment.Near);
+                    strFormat.Alignment = (dirX < 0 ? StringAlignment.Far : StringAlignment.Near);
                     strFormat.LineAlignment = StringAlignment.Center;
                 }
                 else
                 {
                     strFormat.Alignment = StringAlignment.Center;
-                    strFormat.LineAlignment = (h < 0 ? StringAlignment.Far : StringAlignment.Near);
+                    strFormat.LineAlignment = (dirY < 0 ? StringAlignment.Far : StringAlignment.Near);
                 }
 
                 string str = Pins["D"].Values.ToString(Radix);
 
                 // Hit testing measures with a 17-pixel font while Draw uses 18, so the clickable
                 // label can be slightly smaller than the drawn one.
-                Rectangle strRect = CalcTextRect(w, h, str, new Font(FontFamily.GenericSansSerif, 17, FontStyle.Bold, GraphicsUnit.Pixel), Orientation);
+                Rectangle strRect = CalcTextRect(dirX, dirY, str, new Font(FontFamily.GenericSansSerif, 17, FontStyle.Bold, GraphicsUnit.Pixel), Orientation);
 
-                Point[] shape = CalcOutputShape(w, h, ref strRect);
+                Point[] shape = CalcOutputShape(dirX, dirY, ref strRect);
 
                 gp.AddLines(shape);
 
@@ -111,32 +111,32 @@ namespace LogicSim
             gp.AddLine(0, -6, 3, 0);
             gp.AddLine(0, -6, -3, 0);
 
-            int w = Handles[1].X - Handles[0].X;
-            int h = Handles[1].Y - Handles[0].Y;
+            int dirX = Handles[1].X - Handles[0].X;
+            int dirY = Handles[1].Y - Handles[0].Y;
 
             StringFormat strFormat = new StringFormat();
 
-            if (w != 0)
+            if (dirX != 0)
             {
-                strFormat.Alignment = (w < 0 ? StringAlignment.Far : StringAlignment.Near);
+                strFormat.Alignment = (dirX < 0 ? StringAlignment.Far : StringAlignment.Near);
                 strFormat.LineAlignment = StringAlignment.Center;
             }
             else
             {
                 strFormat.Alignment = StringAlignment.Center;
-                strFormat.LineAlignment = (h < 0 ? StringAlignment.Far : StringAlignment.Near);
+                strFormat.LineAlignment = (dirY < 0 ? StringAlignment.Far : StringAlignment.Near);
             }
 
             string str = Pins["D"].Values.ToString(Radix);
 
             Rectangle strRect = CalcTextRect(g, str, new Font(FontFamily.GenericSansSerif, 18, FontStyle.Bold, GraphicsUnit.Pixel), Handles[1].Location, Orientation, strFormat);
 
-            int w1 = Handles[1].X;
-            int h1 = Handles[1].Y;
+            int endx = Handles[1].X;
+            int endy = Handles[1].Y;
 
             // CalcOutputShape widens strRect by ref, so the text must be drawn after this call to
             // use the adjusted location.
-            Point[] shape = CalcOutputShape(w, h, ref strRect);
+            Point[] shape = CalcOutputShape(dirX, dirY, ref strRect);
 
             strFormat.Alignment = StringAlignment.Near;
             strFormat.LineAlignment = StringAlignment.Near;
@@ -147,7 +147,7 @@ namespace LogicSim
             if (shape.Length > 0)
                 g.DrawLines(new Pen(p.Color, 2), shape);
 
-            g.DrawLine(p, Handles[0].X, Handles[0].Y, w1, h1);
+            g.DrawLine(p, Handles[0].X, Handles[0].Y, endx, endy);
 
             base.Draw(g, region);
         }
@@ -170,14 +170,14 @@ namespace LogicSim
         /// the next grid line. With spacing 16 and a right edge of 50, diff is 16 - 2 = 14, putting
         /// the tip at 64.
         /// </summary>
-        static Point[] CalcOutputShape(int w, int h, ref Rectangle strRect)
+        static Point[] CalcOutputShape(int dirX, int dirY, ref Rectangle strRect)
         {
             Point[] shape = new Point[0];
             int diff;
 
-            if (w != 0)
+            if (dirX != 0)
             {
-                if (w > 0)
+                if (dirX > 0)
                 {
                     strRect.Width += Settings.GridSpacing / 2;
                     // When strRect.Right is already on the grid, diff is a full spacing, so the
@@ -212,7 +212,7 @@ namespace LogicSim
             }
             else
             {
-                if (h > 0)
+                if (dirY > 0)
                 {
                     strRect.Height += Settings.GridSpacing / 2;
                     diff = Settings.GridSpacing - (strRect.Bottom % Settings.GridSpacing);
