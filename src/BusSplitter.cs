@@ -206,28 +206,28 @@ namespace LogicSim
             Pins["I"].Location = Handles[1].Location;
             Point p1, p2;
             ItemOrientation orientation = GetOrientation();
-            ItemOrientation orientation2 = OutputOrientation;
+            ItemOrientation outputOrientation = OutputOrientation;
             // An output side pointing back along the bus is turned to continue in the bus
             // direction, so a Right bus with Left outputs is laid out as Right. DrawOutputs
             // repeats this and must stay identical.
-            if (orientation == ItemOrientation.Left && orientation2 == ItemOrientation.Right)
-                orientation2 = ItemOrientation.Left;
-            else if (orientation == ItemOrientation.Right && orientation2 == ItemOrientation.Left)
-                orientation2 = ItemOrientation.Right;
-            else if (orientation == ItemOrientation.Up && orientation2 == ItemOrientation.Down)
-                orientation2 = ItemOrientation.Up;
-            else if (orientation == ItemOrientation.Down && orientation2 == ItemOrientation.Up)
-                orientation2 = ItemOrientation.Down;
+            if (orientation == ItemOrientation.Left && outputOrientation == ItemOrientation.Right)
+                outputOrientation = ItemOrientation.Left;
+            else if (orientation == ItemOrientation.Right && outputOrientation == ItemOrientation.Left)
+                outputOrientation = ItemOrientation.Right;
+            else if (orientation == ItemOrientation.Up && outputOrientation == ItemOrientation.Down)
+                outputOrientation = ItemOrientation.Up;
+            else if (orientation == ItemOrientation.Down && outputOrientation == ItemOrientation.Up)
+                outputOrientation = ItemOrientation.Down;
             // cross means outputs leave parallel to the bus and are stacked along a bar across it.
             // Otherwise they branch sideways off a spine that runs along the bus.
             bool cross = false;
             if ((orientation == ItemOrientation.Up || orientation == ItemOrientation.Down) &&
-                (orientation2 == ItemOrientation.Up || orientation2 == ItemOrientation.Down))
+                (outputOrientation == ItemOrientation.Up || outputOrientation == ItemOrientation.Down))
             {
                 cross = true;
             }
             if ((orientation == ItemOrientation.Left || orientation == ItemOrientation.Right) &&
-                (orientation2 == ItemOrientation.Left || orientation2 == ItemOrientation.Right))
+                (outputOrientation == ItemOrientation.Left || outputOrientation == ItemOrientation.Right))
             {
                 cross = true;
             }
@@ -253,51 +253,51 @@ namespace LogicSim
                 baseAddY = Handles[0].Y - ((outputs / 2) + 1) * Settings.GridSpacing;
                 foreach (int i in Enumerable.Range(0, Outputs))
                 {
-                    // i2 is the pin row and i3 is the row where the branch meets the bar. With 7
-                    // outputs the pins lie on rows -3 to +3 around the handle, and the bar rows
-                    // are -2,-1,0,0,0,+1,+2, so the outer branches slant inward. With 8 outputs i2
-                    // skips the handle row, giving pins on -4 to -1 and +1 to +4. A single output
-                    // sits on the handle row.
-                    int i2 = i, i3 = i;
+                    // pinRow is the pin's row and barRow is the row where the branch meets the bar.
+                    // With 7 outputs the pins lie on rows -3 to +3 around the handle, and the bar
+                    // rows are -2,-1,0,0,0,+1,+2, so the outer branches slant inward. With 8
+                    // outputs pinRow skips the handle row, giving pins on -4 to -1 and +1 to +4. A
+                    // single output sits on the handle row.
+                    int pinRow = i, barRow = i;
                     if (this.Outputs > 1)
                     {
                         if (this.Outputs % 2 == 0)
                         {
                             if (i < this.Outputs / 2)
-                                i3++;
+                                barRow++;
                             if (i >= this.Outputs / 2)
-                                i2++;
+                                pinRow++;
                         }
                         else
                         {
                             if (i < this.Outputs / 2)
-                                i3++;
+                                barRow++;
                             if (i > this.Outputs / 2)
-                                i3--;
+                                barRow--;
                         }
                     }
                     else
                     {
-                        i3++;
-                        i2++;
+                        barRow++;
+                        pinRow++;
                     }
-                    switch (orientation2)
+                    switch (outputOrientation)
                     {
                         case ItemOrientation.Right:
-                            p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + i3 * Settings.GridSpacing);
-                            p2 = new Point(Handles[0].X, baseAddY + i2 * Settings.GridSpacing);
+                            p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + barRow * Settings.GridSpacing);
+                            p2 = new Point(Handles[0].X, baseAddY + pinRow * Settings.GridSpacing);
                             break;
                         case ItemOrientation.Left:
-                            p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + i3 * Settings.GridSpacing);
-                            p2 = new Point(Handles[0].X, baseAddY + i2 * Settings.GridSpacing);
+                            p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + barRow * Settings.GridSpacing);
+                            p2 = new Point(Handles[0].X, baseAddY + pinRow * Settings.GridSpacing);
                             break;
                         case ItemOrientation.Down:
-                            p1 = new Point(baseAddX + i3 * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
-                            p2 = new Point(baseAddX + i2 * Settings.GridSpacing, Handles[0].Y);
+                            p1 = new Point(baseAddX + barRow * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
+                            p2 = new Point(baseAddX + pinRow * Settings.GridSpacing, Handles[0].Y);
                             break;
                         case ItemOrientation.Up:
-                            p1 = new Point(baseAddX + i3 * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
-                            p2 = new Point(baseAddX + i2 * Settings.GridSpacing, Handles[0].Y);
+                            p1 = new Point(baseAddX + barRow * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
+                            p2 = new Point(baseAddX + pinRow * Settings.GridSpacing, Handles[0].Y);
                             break;
                         default:
                             p1 = Point.Empty;
@@ -313,24 +313,22 @@ namespace LogicSim
                 // The non-cross layout uses the full count, so with 7 outputs the spine spans
                 // three steps on each side of the branch point.
                 int baseAddX = Handles[0].X - (Outputs / 2) * Settings.GridSpacing;
-                int baseAddX2 = Handles[0].X + (Outputs / 2) * Settings.GridSpacing;
                 int baseAddY = Handles[0].Y - (Outputs / 2) * Settings.GridSpacing;
-                int baseAddY2 = Handles[0].Y + (Outputs / 2) * Settings.GridSpacing;
                 if (orientation == ItemOrientation.Up)
                 {
                     //line 0   1   2
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
-                        // p1 stays Point.Empty only when orientation2 is neither of the two
+                        // p1 stays Point.Empty only when outputOrientation is neither of the two
                         // sideways directions.
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Left)
+                        if (outputOrientation == ItemOrientation.Left)
                         {
                             // The pin p1 is one step sideways and one step further along the bus
                             // than its spine point, so the branches lean in the bus direction.
                             p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + (i - 1) * Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Right)
+                        else if (outputOrientation == ItemOrientation.Right)
                         {
                             p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + (i - 1) * Settings.GridSpacing);
                         }
@@ -343,11 +341,11 @@ namespace LogicSim
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Left)
+                        if (outputOrientation == ItemOrientation.Left)
                         {
                             p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + (i + 1) * Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Right)
+                        else if (outputOrientation == ItemOrientation.Right)
                         {
                             p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + (i + 1) * Settings.GridSpacing);
                         }
@@ -360,11 +358,11 @@ namespace LogicSim
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Up)
+                        if (outputOrientation == ItemOrientation.Up)
                         {
                             p1 = new Point(baseAddX + (i - 1) * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Down)
+                        else if (outputOrientation == ItemOrientation.Down)
                         {
                             p1 = new Point(baseAddX + (i - 1) * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
                         }
@@ -377,11 +375,11 @@ namespace LogicSim
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Up)
+                        if (outputOrientation == ItemOrientation.Up)
                         {
                             p1 = new Point(baseAddX + (i + 1) * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Down)
+                        else if (outputOrientation == ItemOrientation.Down)
                         {
                             p1 = new Point(baseAddX + (i + 1) * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
                         }
@@ -427,23 +425,23 @@ namespace LogicSim
         {
             Point p1, p2;
             ItemOrientation orientation = GetOrientation();
-            ItemOrientation orientation2 = OutputOrientation;
-            if (orientation == ItemOrientation.Left && orientation2 == ItemOrientation.Right)
-                orientation2 = ItemOrientation.Left;
-            else if (orientation == ItemOrientation.Right && orientation2 == ItemOrientation.Left)
-                orientation2 = ItemOrientation.Right;
-            else if (orientation == ItemOrientation.Up && orientation2 == ItemOrientation.Down)
-                orientation2 = ItemOrientation.Up;
-            else if (orientation == ItemOrientation.Down && orientation2 == ItemOrientation.Up)
-                orientation2 = ItemOrientation.Down;
+            ItemOrientation outputOrientation = OutputOrientation;
+            if (orientation == ItemOrientation.Left && outputOrientation == ItemOrientation.Right)
+                outputOrientation = ItemOrientation.Left;
+            else if (orientation == ItemOrientation.Right && outputOrientation == ItemOrientation.Left)
+                outputOrientation = ItemOrientation.Right;
+            else if (orientation == ItemOrientation.Up && outputOrientation == ItemOrientation.Down)
+                outputOrientation = ItemOrientation.Up;
+            else if (orientation == ItemOrientation.Down && outputOrientation == ItemOrientation.Up)
+                outputOrientation = ItemOrientation.Down;
             bool cross = false;
             if ((orientation == ItemOrientation.Up || orientation == ItemOrientation.Down) &&
-                (orientation2 == ItemOrientation.Up || orientation2 == ItemOrientation.Down))
+                (outputOrientation == ItemOrientation.Up || outputOrientation == ItemOrientation.Down))
             {
                 cross = true;
             }
             if ((orientation == ItemOrientation.Left || orientation == ItemOrientation.Right) &&
-                (orientation2 == ItemOrientation.Left || orientation2 == ItemOrientation.Right))
+                (outputOrientation == ItemOrientation.Left || outputOrientation == ItemOrientation.Right))
             {
                 cross = true;
             }
@@ -460,7 +458,7 @@ namespace LogicSim
                 //line 2          0        1        2
                 int baseAddX = 0;
                 int baseAddY = 0;
-                switch (orientation2)
+                switch (outputOrientation)
                 {
                     case ItemOrientation.Left:
                         // The bar lies one step back from the branch point and spans the
@@ -493,46 +491,46 @@ namespace LogicSim
                 baseAddY = Handles[0].Y - ((outputs / 2) + 1) * Settings.GridSpacing;
                 foreach (int i in Enumerable.Range(0, Outputs))
                 {
-                    int i2 = i, i3 = i;
+                    int pinRow = i, barRow = i;
                     if (this.Outputs > 1)
                     {
                         if (this.Outputs % 2 == 0)
                         {
                             if (i < this.Outputs / 2)
-                                i3++;
+                                barRow++;
                             if (i >= this.Outputs / 2)
-                                i2++;
+                                pinRow++;
                         }
                         else
                         {
                             if (i < this.Outputs / 2)
-                                i3++;
+                                barRow++;
                             if (i > this.Outputs / 2)
-                                i3--;
+                                barRow--;
                         }
                     }
                     else
                     {
-                        i3++;
-                        i2++;
+                        barRow++;
+                        pinRow++;
                     }
-                    switch (orientation2)
+                    switch (outputOrientation)
                     {
                         case ItemOrientation.Right:
-                            p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + i3 * Settings.GridSpacing);
-                            p2 = new Point(Handles[0].X, baseAddY + i2 * Settings.GridSpacing);
+                            p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + barRow * Settings.GridSpacing);
+                            p2 = new Point(Handles[0].X, baseAddY + pinRow * Settings.GridSpacing);
                             break;
                         case ItemOrientation.Left:
-                            p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + i3 * Settings.GridSpacing);
-                            p2 = new Point(Handles[0].X, baseAddY + i2 * Settings.GridSpacing);
+                            p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + barRow * Settings.GridSpacing);
+                            p2 = new Point(Handles[0].X, baseAddY + pinRow * Settings.GridSpacing);
                             break;
                         case ItemOrientation.Down:
-                            p1 = new Point(baseAddX + i3 * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
-                            p2 = new Point(baseAddX + i2 * Settings.GridSpacing, Handles[0].Y);
+                            p1 = new Point(baseAddX + barRow * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
+                            p2 = new Point(baseAddX + pinRow * Settings.GridSpacing, Handles[0].Y);
                             break;
                         case ItemOrientation.Up:
-                            p1 = new Point(baseAddX + i3 * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
-                            p2 = new Point(baseAddX + i2 * Settings.GridSpacing, Handles[0].Y);
+                            p1 = new Point(baseAddX + barRow * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
+                            p2 = new Point(baseAddX + pinRow * Settings.GridSpacing, Handles[0].Y);
                             break;
                         default:
                             p1 = Point.Empty;
@@ -554,11 +552,11 @@ namespace LogicSim
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Left)
+                        if (outputOrientation == ItemOrientation.Left)
                         {
                             p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + (i - 1) * Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Right)
+                        else if (outputOrientation == ItemOrientation.Right)
                         {
                             p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + (i - 1) * Settings.GridSpacing);
                         }
@@ -575,11 +573,11 @@ namespace LogicSim
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Left)
+                        if (outputOrientation == ItemOrientation.Left)
                         {
                             p1 = new Point(Handles[0].X - Settings.GridSpacing, baseAddY + (i + 1) * Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Right)
+                        else if (outputOrientation == ItemOrientation.Right)
                         {
                             p1 = new Point(Handles[0].X + Settings.GridSpacing, baseAddY + (i + 1) * Settings.GridSpacing);
                         }
@@ -594,11 +592,11 @@ namespace LogicSim
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Up)
+                        if (outputOrientation == ItemOrientation.Up)
                         {
                             p1 = new Point(baseAddX + (i - 1) * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Down)
+                        else if (outputOrientation == ItemOrientation.Down)
                         {
                             p1 = new Point(baseAddX + (i - 1) * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
                         }
@@ -613,11 +611,11 @@ namespace LogicSim
                     foreach (int i in Enumerable.Range(0, Outputs))
                     {
                         p1 = Point.Empty;
-                        if (orientation2 == ItemOrientation.Up)
+                        if (outputOrientation == ItemOrientation.Up)
                         {
                             p1 = new Point(baseAddX + (i + 1) * Settings.GridSpacing, Handles[0].Y - Settings.GridSpacing);
                         }
-                        else if (orientation2 == ItemOrientation.Down)
+                        else if (outputOrientation == ItemOrientation.Down)
                         {
                             p1 = new Point(baseAddX + (i + 1) * Settings.GridSpacing, Handles[0].Y + Settings.GridSpacing);
                         }
@@ -699,11 +697,11 @@ namespace LogicSim
                     // ", " is listed before "," so the space is taken with the comma, and "1, 2,3"
                     // gives [1, 2, 3]. int.Parse throws FormatException on any empty or
                     // non-numeric piece, including an empty string or a trailing comma.
-                    var pins = ((string)value).Split(new string[] { ", ", "," }, StringSplitOptions.None);
-                    var pins2 = new List<int>();
-                    foreach (var pins3 in pins)
-                        pins2.Add(int.Parse(pins3));
-                    return pins2;
+                    var pieces = ((string)value).Split(new string[] { ", ", "," }, StringSplitOptions.None);
+                    var bits = new List<int>();
+                    foreach (var piece in pieces)
+                        bits.Add(int.Parse(piece));
+                    return bits;
                 }
                 return base.ConvertFrom(context, culture, value);
             }
@@ -712,11 +710,11 @@ namespace LogicSim
             {
                 if (destinationType == typeof(string))
                 {
-                    var dPins = (List<int>)value;
+                    var bits = (List<int>)value;
                     var sb = new System.Text.StringBuilder();
-                    foreach(var pin in dPins)
+                    foreach(var bit in bits)
                     {
-                        sb.Append(pin);
+                        sb.Append(bit);
                         sb.Append(", ");
                     }
                     // Drops the trailing ", " left by the loop, so [3, 4] becomes "3, 4".
