@@ -83,7 +83,7 @@ namespace LogicSim {
 			TriState state;
 			foreach (PropertyInfo prop in typeof(TriState).GetProperties(BindingFlags.Public | BindingFlags.Static)) {
 				state = (TriState)prop.GetValue(null, null);
-				_valueMap.Add((TriState)prop.GetValue(null, null), state.StateCharacter);
+				_valueMap.Add(state, state.StateCharacter);
 			}
 		}
 		#region Static Properties

@@ -69,7 +69,6 @@ namespace LogicSim
         public override void Draw(Graphics g, Rectangle region)
         {
             Pen inputPen;
-            Rectangle bb = new Rectangle(Handles[0].X + (Settings.GridSpacing), Handles[0].Y - (Height / 2), Width, Height);
             Pen itemPen = Settings.ItemColorPen;
 
             GateLayout l = GetGateLayout();

@@ -289,7 +289,7 @@ namespace LogicSim
             else
                 // Technically, the pin name only needs to be unique within the Parent's context, since we wouldn't want
                 // one circuit item to have two pins sharing the same name (just as a matter of readability)
-                return ((object)p.Parent == (object)this.Parent) && (p.Name == this.Name);
+                return (p.Parent == this.Parent) && (p.Name == this.Name);
         }
         public override int GetHashCode()
         {
