@@ -416,7 +416,7 @@ namespace LogicSim {
 		}
 
 		public override void Reorient(ItemOrientation newDirection) {
-			Point apos = Handles[1].Location;
+			Point originalLocation = Handles[1].Location;
 
 			// The handles are rebuilt around the origin one grid step apart. The drag then moves
 			// the item back to the saved tip position.
@@ -438,7 +438,7 @@ namespace LogicSim {
 			}
 
 			this.StartDrag(0, 0);
-			DragItem(apos.X, apos.Y);
+			DragItem(originalLocation.X, originalLocation.Y);
 		}
 
 		public override void SetDefaultHandleLocations() {

@@ -22,7 +22,7 @@ namespace LogicSim
 
         public override void Draw(Graphics g, System.Drawing.Rectangle region)
         {
-            Pen inputPen;
+            Pen statePen;
             Pen itemPen = Settings.ItemColorPen;
 
             GateLayout l = GetGateLayout();
@@ -38,17 +38,17 @@ namespace LogicSim
 
             foreach (Pair<Point, Point> points in inputLocations)
             {
-                inputPen = GetStatePen(Pins[((char)('A' + i)).ToString()].Values);
+                statePen = GetStatePen(Pins[((char)('A' + i)).ToString()].Values);
                 Point collisionPoint = CalculateIntersectionPoint(edgePath, points.A);
                 
-                DrawPin(g, inputPen, itemPen, collisionPoint, points.B, InvertedInputs[i]);
+                DrawPin(g, statePen, itemPen, collisionPoint, points.B, InvertedInputs[i]);
                 i++;
             }
             edgePath.Dispose();
 
-            inputPen = GetStatePen(Pins["Y"].Values);
+            statePen = GetStatePen(Pins["Y"].Values);
             // The trailing true draws the inversion bubble on the output pin.
-            DrawPin(g, inputPen, itemPen, l.Output1, l.Output2, true);
+            DrawPin(g, statePen, itemPen, l.Output1, l.Output2, true);
             Point[] arcPoints = GetArcBezierPoints(l);
             g.DrawLine(itemPen, l.Top1.X, l.Top1.Y, l.Top2.X, l.Top2.Y);
             g.DrawBezier(itemPen, arcPoints[0], arcPoints[1], arcPoints[2], arcPoints[3]);

@@ -68,7 +68,7 @@ namespace LogicSim
 
         public override void Draw(Graphics g, Rectangle region)
         {
-            Pen inputPen;
+            Pen statePen;
             Pen itemPen = Settings.ItemColorPen;
 
             GateLayout l = GetGateLayout();
@@ -90,9 +90,9 @@ namespace LogicSim
             {
                 // Input pins are keyed by letter, so input 0 is "A", 1 is "B" and so on;
                 // InvertedInputs must hold at least Inputs entries.
-                inputPen = GetStatePen(Pins[((char)('A' + i)).ToString()].Values);
+                statePen = GetStatePen(Pins[((char)('A' + i)).ToString()].Values);
                 Point collisionPoint = CalculateIntersectionPoint(edgePath, points.A);
-                DrawPin(g, inputPen, itemPen, collisionPoint, points.B, InvertedInputs[i]);
+                DrawPin(g, statePen, itemPen, collisionPoint, points.B, InvertedInputs[i]);
                 i++;
             }
             edgePath.Dispose();
@@ -106,8 +106,8 @@ namespace LogicSim
             g.SetClip(r, System.Drawing.Drawing2D.CombineMode.Replace);
             r.Dispose();
 
-            inputPen = GetStatePen(Pins["Y"].Values);
-            DrawPin(g, inputPen, itemPen, l.Output1, l.Output2);
+            statePen = GetStatePen(Pins["Y"].Values);
+            DrawPin(g, statePen, itemPen, l.Output1, l.Output2);
             g.DrawLine(itemPen, l.Top1.X, l.Top1.Y, l.Top2.X, l.Top2.Y);
             Point[] arcPoints = GetArcBezierPoints(l);
             g.DrawBezier(itemPen, arcPoints[0], arcPoints[1], arcPoints[2], arcPoints[3]);
